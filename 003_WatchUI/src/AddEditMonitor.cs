@@ -23,13 +23,13 @@ public partial class AddEditMonitor : Form
         uxSyncOptions.Items.Clear();
         // The order here sets the order of the dropdown; the option numbers in these comments do
         // not follow it.
-        uxSyncOptions.Items.Add(SyncChoices.SelectDateRange);   // option 4 - default for new monitor
-        uxSyncOptions.Items.Add(SyncChoices.LastCopiedFile);    // option 0
-        uxSyncOptions.Items.Add(SyncChoices.LastModifiedFile);  // option 1
-        uxSyncOptions.Items.Add(SyncChoices.LastCreatedFile);   // option 2
-        uxSyncOptions.Items.Add(SyncChoices.LastCheckpointFile);  // option 3
-        uxSyncOptions.Items.Add(SyncChoices.Date);              // option 5
-        uxSyncOptions.Items.Add(SyncChoices.DateTime);          // option 6
+        uxSyncOptions.Items.Add(SyncChoices.SinceLastSync);   // option 4 - default for new monitor
+        uxSyncOptions.Items.Add(SyncChoices.All);    // option 0
+        uxSyncOptions.Items.Add(SyncChoices.PastDay);  // option 1
+        uxSyncOptions.Items.Add(SyncChoices.PastWeek);   // option 2
+        uxSyncOptions.Items.Add(SyncChoices.PastMonth);  // option 3
+        uxSyncOptions.Items.Add(SyncChoices.PastTwoMonths);              // option 5
+        uxSyncOptions.Items.Add(SyncChoices.PastThreeMonths);          // option 6
     }
 
     /// <summary>
@@ -41,7 +41,7 @@ public partial class AddEditMonitor : Form
         uxDeleteBtn.Visible = false;
         Text = "Add Watch Path";
         LoadSyncChoices();
-        uxSyncOptions.SelectedItem = SyncChoices.SelectDateRange;
+        uxSyncOptions.SelectedItem = SyncChoices.SinceLastSync;
         uxActiveChk.Checked = true;
         uxSyncChk.Checked = true;
         this.tokens = tokens;
@@ -146,9 +146,9 @@ public partial class AddEditMonitor : Form
     MonitorPath.Active = uxActiveChk.Checked;
     MonitorPath.SyncOnStart = uxSyncChk.Checked;
     MonitorPath.SyncChoice = selected;
-    // The chosen range is forced once for any choice other than SelectDateRange; for
-    // SelectDateRange the flag is always cleared.
-    MonitorPath.ForceSelectedSyncRangeOnce = MonitorPath.SyncChoice != SyncChoices.SelectDateRange;
+    // The chosen range is forced once for any choice other than SinceLastSync; for
+    // SinceLastSync the flag is always cleared.
+    MonitorPath.ForceSelectedSyncRangeOnce = MonitorPath.SyncChoice != SyncChoices.SinceLastSync;
     // The folder is saved in network form, so the stored path can differ from the text shown.
     MonitorPath.SourcePath = ConvertToUnc.GetPath(uxSelectedPathTB.Text);
     MonitorPath.Token = selectedToken;

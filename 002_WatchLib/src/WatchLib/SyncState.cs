@@ -9,6 +9,13 @@ public enum RemoteControlMode {
 }
 
 /// <summary>
+/// The persisted sync state: one entry per monitored folder, keyed by SyncStateService.NormalizePath.
+/// </summary>
+public sealed class SyncState {
+    public Dictionary<string, MonitorSyncState> MonitorStates { get; set; } = new(StringComparer.OrdinalIgnoreCase);
+}
+
+/// <summary>
 /// Upload switch set remotely. Only Normal permits uploads, so any other mode counts as disabled.
 /// </summary>
 public sealed class RemoteControlState {

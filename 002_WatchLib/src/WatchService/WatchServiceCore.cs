@@ -40,7 +40,7 @@ public class WatchServiceCore {
     readonly RemoteControlStateService _remoteControlStateService;
     readonly object _syncStateLock = new();
     SyncState _syncState = new();
-    static readonly SyncChoices FirstSyncFallbackChoice = SyncChoices.Last24Hours;
+    static readonly SyncChoices FirstSyncFallbackChoice = SyncChoices.PastDay;
 
     static readonly Action<ILogger, int, int, Exception?> ClearedPendingUploads = LoggerMessage.Define<int, int>(LogLevel.Information, new EventId(0, nameof(ClearedPendingUploads)), "Cleared pending uploads. LiveUploadCount={LiveUploadCount}, StartupSyncUploadCount={StartupSyncUploadCount}");
     static readonly Action<ILogger, string, Exception?> FileUploadEndpoint = LoggerMessage.Define<string>(LogLevel.Information, new EventId(0, nameof(FileUploadEndpoint)), "File upload endpoint: {Endpoint}");
@@ -504,7 +504,7 @@ public class WatchServiceCore {
             }
 
             monitorPath.ForceSelectedSyncRangeOnce = false;
-            monitorPath.SyncChoice = SyncChoices.LastSync;
+            monitorPath.SyncChoice = SyncChoices.SinceLastSync;
             configChanged = true;
         }
 
@@ -528,7 +528,7 @@ public class WatchServiceCore {
             var monitorState = GetMonitorState(monitorKey);
             // This only logs. The fallback range itself is applied by
             // ShouldConsiderFileForStartupSync.
-            if (syncOption == SyncChoices.LastSync && !monitorState.LastSyncCompletedUtc.HasValue) {
+            if (syncOption == SyncChoices.SinceLastSync && !monitorState.LastSyncCompletedUtc.HasValue) {
                 SinceLastSyncFallback(_logger, folder, FirstSyncFallbackChoice, null);
             }
 
@@ -586,11 +586,11 @@ public class WatchServiceCore {
     }
 
     /// <summary>
-    /// A forced range wins over the last sync time, unless the range is LastSync itself. With no
-    /// previous sync, the fallback is Last24Hours.
+    /// A forced range wins over the last sync time, unless the range is SinceLastSync itself. With no
+    /// previous sync, the fallback is PastDay.
     /// </summary>
     internal static bool ShouldConsiderFileForStartupSync(DateTime lastWriteUtc, SyncChoices syncOption, bool forceSelectedRange, DateTime? lastSyncCompletedUtc) {
-        if (forceSelectedRange && syncOption != SyncChoices.LastSync) {
+        if (forceSelectedRange && syncOption != SyncChoices.SinceLastSync) {
             return ShouldSyncBySelectedRange(lastWriteUtc, syncOption);
         }
 
@@ -604,7 +604,7 @@ public class WatchServiceCore {
 
     /// <summary>
     /// TimeSpan.Days truncates toward zero, so 23 h gives 0 and 47 h gives 1. The bounds are looser
-    /// than the names suggest: "Last7Days" accepts up to 7 days and 23 hours. A future timestamp
+    /// than the names suggest: "PastWeek" accepts up to 7 days and 23 hours. A future timestamp
     /// gives a negative value and always passes.
     /// </summary>
     internal static bool ShouldSyncBySelectedRange(DateTime fileDateUtc, SyncChoices syncOption) {
@@ -612,12 +612,12 @@ public class WatchServiceCore {
 
         return syncOption switch {
             SyncChoices.All => true,
-            SyncChoices.Last24Hours => diffDays == 0,
-            SyncChoices.Last7Days => diffDays < 8,
-            SyncChoices.Last30Days => diffDays < 31,
-            SyncChoices.Last60Days => diffDays < 62,
-            SyncChoices.Last90Days => diffDays < 93,
-            SyncChoices.LastSync => false,
+            SyncChoices.PastDay => diffDays == 0,
+            SyncChoices.PastWeek => diffDays < 8,
+            SyncChoices.PastMonth => diffDays < 31,
+            SyncChoices.PastTwoMonths => diffDays < 62,
+            SyncChoices.PastThreeMonths => diffDays < 93,
+            SyncChoices.SinceLastSync => false,
             _ => false
         };
     }
