@@ -118,11 +118,7 @@ namespace WatchUI
 
             // The repair runs before the collections are filled, so the grid only shows token
             // names.
-            if (RepairMonitorPathTokenNames())
-            {
-                // Saves the repaired token names back through the service.
-                await SaveConfigAsync();
-            }
+            bool repaired = RepairMonitorPathTokenNames();
 
             MonitorPaths.Clear();
             _monitors.Clear();
@@ -134,6 +130,13 @@ namespace WatchUI
                     MonitorPaths.Add(monitor);
                     _monitors.Add(monitor);
                 }
+            }
+
+            if (repaired)
+            {
+                // Saves the repaired token names back through the service, once MonitorPaths
+                // holds the paths that SaveConfigAsync sends.
+                await SaveConfigAsync();
             }
 
             uxVersion.Text = _config.Version;

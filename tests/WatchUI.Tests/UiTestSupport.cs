@@ -17,6 +17,7 @@ namespace WatchUI.Tests;
 public sealed class FakeService : IDisposable
 {
     private readonly CancellationTokenSource _stop = new CancellationTokenSource();
+    private NamedPipeServerStream _listening;
 
     public ConcurrentQueue<PipeRequest> Requests { get; } = new ConcurrentQueue<PipeRequest>();
 
@@ -37,16 +38,33 @@ public sealed class FakeService : IDisposable
     {
         while (!_stop.IsCancellationRequested)
         {
-            using var pipe = new NamedPipeServerStream(PipeNames.ControlPipe, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+            // A new instance waits before the last one is answered, so the pipe is never closed
+            // while a client connects. Mono does not end the wait on cancellation, so Dispose
+            // closes the waiting instance.
+            var pipe = _listening = new NamedPipeServerStream(PipeNames.ControlPipe, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+            if (_stop.IsCancellationRequested)
+            {
+                pipe.Dispose();
+                return;
+            }
+
             try
             {
-                await pipe.WaitForConnectionAsync(_stop.Token);
+                await pipe.WaitForConnectionAsync();
             }
-            catch (OperationCanceledException)
+            catch (Exception) when (_stop.IsCancellationRequested)
             {
                 return;
             }
 
+            _ = Task.Run(() => AnswerAsync(pipe));
+        }
+    }
+
+    private async Task AnswerAsync(NamedPipeServerStream pipe)
+    {
+        using (pipe)
+        {
             using var reader = new StreamReader(pipe, new UTF8Encoding(false), false, 1024, true);
             using var writer = new StreamWriter(pipe, new UTF8Encoding(false), 1024, true) { AutoFlush = true };
             var request = JsonSerializer.Deserialize<PipeRequest>(await reader.ReadLineAsync());
@@ -69,6 +87,7 @@ public sealed class FakeService : IDisposable
     public void Dispose()
     {
         _stop.Cancel();
+        _listening?.Dispose();
     }
 }
 
