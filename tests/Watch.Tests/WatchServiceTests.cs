@@ -205,6 +205,18 @@ public class WatchServiceTests {
     [Fact]
     public async Task ControlPipeAnswersTheUiCommands() {
         using var temp = new TempFolder();
+        // Off Windows the pipe is a socket in the temp folder; one of its own keeps it apart from
+        // the UI tests' pipe, whose tests may run at the same time.
+        var tmpdir = Environment.GetEnvironmentVariable("TMPDIR");
+        Environment.SetEnvironmentVariable("TMPDIR", temp.Path);
+        try {
+            await AnswerTheUiCommands(temp);
+        } finally {
+            Environment.SetEnvironmentVariable("TMPDIR", tmpdir);
+        }
+    }
+
+    static async Task AnswerTheUiCommands(TempFolder temp) {
         var core = NewCore(temp);
         var server = new ControlPipeServer(core, new RemoteControlStateService(temp.File("remotecontrol.json")), NullLogger<ControlPipeServer>.Instance, temp.File("config.json"));
         using var cts = new CancellationTokenSource();
