@@ -7,8 +7,6 @@ using Microsoft.Extensions.Logging;
 /// folder's token.
 /// </summary>
 public sealed class FileWatcher : IDisposable {
-    static readonly string[] MonitoredFiletypes = [".ad1", ".ad2", ".env", ".stl", ".ttl", ".veh"];
-
     readonly FileSystemWatcher _watcher;
     readonly EventfulConcurrentQueue<KeyValuePair<FileSystemEventArgs, string>> _queue;
     readonly string _token;
@@ -27,7 +25,7 @@ public sealed class FileWatcher : IDisposable {
     }
 
     void Watcher_Created(object sender, FileSystemEventArgs e) {
-        if (!MonitoredFiletypes.Contains(Path.GetExtension(e.FullPath), StringComparer.OrdinalIgnoreCase)) {
+        if (!WatchServiceCore.MonitoredFiletypes.Contains(Path.GetExtension(e.FullPath), StringComparer.OrdinalIgnoreCase)) {
             return;
         }
 

@@ -41,6 +41,8 @@ public class WatchServiceCore {
     readonly object _syncStateLock = new();
     SyncState _syncState = new();
     static readonly SyncChoices FirstSyncFallbackChoice = SyncChoices.PastDay;
+    // The file types that the startup sync and the live FileWatcher upload.
+    internal static readonly string[] MonitoredFiletypes = [".ad1", ".ad2", ".env", ".stl", ".ttl", ".veh"];
 
     static readonly Action<ILogger, int, int, Exception?> ClearedPendingUploads = LoggerMessage.Define<int, int>(LogLevel.Information, new EventId(0, nameof(ClearedPendingUploads)), "Cleared pending uploads. LiveUploadCount={LiveUploadCount}, StartupSyncUploadCount={StartupSyncUploadCount}");
     static readonly Action<ILogger, string, Exception?> FileUploadEndpoint = LoggerMessage.Define<string>(LogLevel.Information, new EventId(0, nameof(FileUploadEndpoint)), "File upload endpoint: {Endpoint}");
@@ -532,13 +534,12 @@ public class WatchServiceCore {
                 SinceLastSyncFallback(_logger, folder, FirstSyncFallbackChoice, null);
             }
 
-            string[] monitoredFiletypes = [".ad1", ".ad2", ".env", ".stl", ".ttl", ".veh"];
             var directory = new DirectoryInfo(folder);
 
             // Only the top-level folder is scanned. Subfolders are not included.
             foreach (var file in directory.GetFiles()) {
                 stoppingToken.ThrowIfCancellationRequested();
-                QueueEligibleFileForStartupSync(file, monitoredFiletypes, syncOption, forceSelectedRange, monitorKey, token);
+                QueueEligibleFileForStartupSync(file, MonitoredFiletypes, syncOption, forceSelectedRange, monitorKey, token);
             }
         } catch (Exception ex) {
             _logger.LogError(ex, "Folder Sync failed for folder: {Folder}", folder);
