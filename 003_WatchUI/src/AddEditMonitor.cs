@@ -159,7 +159,7 @@ public partial class AddEditMonitor : Form
 
     private void uxSelectPathBtn_Click(object? sender, EventArgs e)
     {
-        var dialog = new FolderBrowserDialog();
+        using var dialog = new FolderBrowserDialog();
         if (dialog.ShowDialog() == DialogResult.OK)
         {
             uxSelectedPathTB.Text = dialog.SelectedPath;

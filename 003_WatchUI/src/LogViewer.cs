@@ -125,6 +125,8 @@ namespace WatchUI
             {
                 // Errors are shown in the box rather than thrown, because this also runs from
                 // every timer tick.
+                // The file is forgotten, so the next tick reads it again instead of skipping it.
+                _currentLogPath = null;
                 log.Text =
                     "Unable to load log file.\r\n\r\n" +
                     "Path:\r\n" + _logPath + "\r\n\r\n" +

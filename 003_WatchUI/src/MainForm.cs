@@ -309,14 +309,25 @@ namespace WatchUI
 
         private async void uxSettings_Click(object sender, EventArgs e)
         {
-            using var settings = new Settings();
+            try
+            {
+                using var settings = new Settings();
 
-            await settings.ShowDialogAsync();
+                await settings.ShowDialogAsync();
 
-            // Settings may change the config or the service state, so both are reloaded after the
-            // dialog closes.
-            await LoadConfigAsync();
-            await UpdateServiceStatusAsync();
+                // Settings may change the config or the service state, so both are reloaded after
+                // the dialog closes.
+                await LoadConfigAsync();
+                await UpdateServiceStatusAsync();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(
+                    "Could not reload the settings:\r\n\r\n" + ex.Message,
+                    AppTitle,
+                    MessageBoxButtons.OK,
+                    MessageBoxIcon.Error);
+            }
         }
 
         private async void uxAddPath_Click(object sender, EventArgs e)
@@ -337,14 +348,14 @@ namespace WatchUI
                 // rather than a stale one.
                 await LoadConfigAsync();
 
-                var dialog = new AddEditMonitor(_config.Tokens);
+                using var dialog = new AddEditMonitor(_config.Tokens);
 
                 if (await dialog.ShowDialogAsync() == DialogResult.OK)
                 {
                     var monitorPath = dialog.MonitorPath;
-                    // The ID is the count before adding. For example, with 3 paths the new one
-                    // gets ID 3.
-                    monitorPath.ID = MonitorPaths.Count;
+                    // The ID is one more than the highest ID in use, so a path added after a delete
+                    // never takes an ID that another path still holds. The first path gets ID 0.
+                    monitorPath.ID = MonitorPaths.Count == 0 ? 0 : MonitorPaths.Max(m => m.ID) + 1;
 
                     MonitorPaths.Add(monitorPath);
                     _monitors.Add(monitorPath);
@@ -402,7 +413,7 @@ namespace WatchUI
                 if (boundItem is not MonitorPath monitorPath)
                     return;
 
-                var edit = new AddEditMonitor(monitorPath, _config.Tokens);
+                using var edit = new AddEditMonitor(monitorPath, _config.Tokens);
                 var result = await edit.ShowDialogAsync();
 
                 // Abort from the dialog means the user asked to delete the path.

@@ -52,13 +52,15 @@ internal static class Program
             var exitCode = RunMsi(msiPath, msiLogPath);
             Log($"msiexec exited with code {exitCode}");
 
-            if (exitCode != 0)
-                return exitCode;
-
+            // The services and the tray are started again whatever the installer answered, so a
+            // failed or reboot-pending install does not leave them down.
             StartServiceIfInstalled(ServiceName);
             StartServiceIfInstalled(BootstrapServiceName);
 
             LaunchWatchUiTrayOnly();
+
+            if (exitCode != 0)
+                return exitCode;
 
             TryDeleteMsi(msiPath);
             Log("WatchUpdater completed successfully.");

@@ -23,11 +23,14 @@ public class WatchLibTests {
         var service = new SyncStateService(path);
         var completed = new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc);
         var state = new SyncState();
-        state.MonitorStates[SyncStateService.NormalizePath("X/data/")] = new MonitorSyncState { LastSyncCompletedUtc = completed };
+        state.MonitorStates[SyncStateService.NormalizePath("X/data/")] = new MonitorSyncState { LastSyncCompletedUtc = completed, RecentFiles = { ["Scan.stl"] = new FileFingerprint { Length = 4 } } };
 
         service.Write(state);
 
-        Assert.Equal(completed, service.Read().MonitorStates[SyncStateService.NormalizePath("x/DATA")].LastSyncCompletedUtc);
+        var read = service.Read().MonitorStates[SyncStateService.NormalizePath("x/DATA").ToLowerInvariant()];
+        Assert.Equal(completed, read.LastSyncCompletedUtc);
+        // Read back, the keys still compare case-insensitively.
+        Assert.Equal(4, read.RecentFiles["SCAN.STL"].Length);
 
         File.WriteAllText(path, "{ not json");
         Assert.Empty(service.Read().MonitorStates);

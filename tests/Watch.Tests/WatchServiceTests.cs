@@ -114,12 +114,23 @@ public class WatchServiceTests {
         Assert.NotNull(state.MonitorStates[SyncStateService.NormalizePath(folder)].LastSyncCompletedUtc);
     }
 
-    [Fact]
-    public async Task FailedStartupSyncUploadLeavesTheLastSyncUnrecorded() {
+    [Theory]
+    [InlineData("rejected")]
+    [InlineData("unreachable")]
+    [InlineData("logon failed")]
+    public async Task FailedStartupSyncLeavesTheLastSyncUnrecorded(string failure) {
         using var temp = new TempFolder();
         using var server = new UploadListener { StatusCode = 500 };
         var folder = WriteConfig(temp, m => m.SyncOnStart = true);
         WriteFile(folder, "recent.stl", TimeSpan.FromHours(1));
+        if (failure == "unreachable") {
+            Environment.SetEnvironmentVariable(AppSecrets.UploadEndpoint, "http://127.0.0.1:9/upload/");
+        } else if (failure == "logon failed") {
+            // Without the service secrets the logon throws before any folder is scanned.
+            var config = ConfigService.ReadConfig(temp.File("config.json"));
+            config.UseCurrentUser = false;
+            ConfigService.WriteConfig(config, temp.File("config.json"));
+        }
         var core = NewCore(temp);
 
         await core.StartAsync(CancellationToken.None);
@@ -127,7 +138,7 @@ public class WatchServiceTests {
         await Task.Delay(500);
         core.Stop();
 
-        Assert.Single(server.Requests);
+        Assert.Equal(failure == "rejected" ? 1 : 0, server.Requests.Count);
         Assert.False(File.Exists(temp.File("syncstate.json")));
     }
 
@@ -185,6 +196,15 @@ public class WatchServiceTests {
         File.Delete(temp.File("remotecontrol.json"));
         await core.StartAsync(CancellationToken.None);
         Assert.True(core.IsRunning);
+
+        // A start while uploads are disabled stops the running core, so the next start does not
+        // add a second watcher beside the first.
+        File.WriteAllText(temp.File("remotecontrol.json"), """{ "Mode": "UploadsDisabled" }""");
+        await core.StartAsync(CancellationToken.None);
+        Assert.Equal(0, core.FileWatcherCount);
+        File.Delete(temp.File("remotecontrol.json"));
+        await core.StartAsync(CancellationToken.None);
+        Assert.Equal(1, core.FileWatcherCount);
         core.ApplyRemoteUploadDisabled("Maintenance", "Uploads paused");
         Assert.False(core.IsRunning);
     }

@@ -58,5 +58,7 @@ public class WatchUpdaterTests {
         // The installer answers 1620; an exit code here keeps its low 8 bits.
         Assert.Equal(1620 & 0xFF, RunUpdater(temp, "notes.msi"));
         Assert.True(File.Exists(temp.File("notes.msi")));
+        // The service stopped for the install runs again after the failed one.
+        Assert.Equal("Running", File.ReadAllText(temp.File("services/CRWatchService")));
     }
 }

@@ -54,6 +54,28 @@ public class MainFormTests
     }
 
     [Fact]
+    public void SettingsClosedWhileTheServiceIsOfflineShowsTheError()
+    {
+        Ui.UseUiThread();
+        using var form = new MainForm();
+        var errorShown = false;
+        // Settings cannot load its tokens and is closed; the main window's reload then fails too.
+        Ui.OnModal(box => box.GetType().Name == "MessageBoxForm", box =>
+        {
+            box.DialogResult = DialogResult.OK;
+            Ui.OnModal<Settings>(settings =>
+            {
+                Ui.OnModal(next => next.GetType().Name == "MessageBoxForm", next => { errorShown = true; next.DialogResult = DialogResult.OK; });
+                Ui.Find<Button>(settings, "uxCancel").PerformClick();
+            });
+        });
+        typeof(MainForm).GetMethod("uxSettings_Click", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .Invoke(form, new object[] { null, EventArgs.Empty });
+
+        Ui.PumpUntil(() => errorShown);
+    }
+
+    [Fact]
     public void StartAndStopFromTheWindowAndTheTray()
     {
         Ui.UseUiThread();

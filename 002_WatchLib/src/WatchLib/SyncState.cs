@@ -2,6 +2,7 @@ namespace WatchLib;
 
 using System;
 using System.Collections.Generic;
+using System.Text.Json.Serialization;
 
 public enum RemoteControlMode {
     Normal = 0,
@@ -12,6 +13,7 @@ public enum RemoteControlMode {
 /// The persisted sync state: one entry per monitored folder, keyed by SyncStateService.NormalizePath.
 /// </summary>
 public sealed class SyncState {
+    [JsonObjectCreationHandling(JsonObjectCreationHandling.Populate)]
     public Dictionary<string, MonitorSyncState> MonitorStates { get; set; } = new(StringComparer.OrdinalIgnoreCase);
 }
 
@@ -35,8 +37,10 @@ public sealed class MonitorSyncState {
 
     /// <summary>
     /// Keys compare case-insensitively so that paths differing only in letter case map to the same
-    /// entry.
+    /// entry. Reading fills this dictionary rather than replacing it, so that holds after a read
+    /// too.
     /// </summary>
+    [JsonObjectCreationHandling(JsonObjectCreationHandling.Populate)]
     public Dictionary<string, FileFingerprint> RecentFiles { get; set; } = new(StringComparer.OrdinalIgnoreCase);
 }
 

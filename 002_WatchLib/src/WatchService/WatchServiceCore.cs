@@ -95,10 +95,10 @@ public class WatchServiceCore {
 
     public async Task StartAsync(CancellationToken stoppingToken) {
         // The remote switch is checked before the lifecycle lock. When uploads are disabled,
-        // nothing is started and IsRunning stays false.
+        // nothing is started and a running core is stopped, so IsRunning is false.
         if (!UploadsAreEnabled()) {
             _logger.LogWarning("Monitor core start skipped because uploads are disabled remotely.");
-            IsRunning = false;
+            Stop();
             return;
         }
 
@@ -231,7 +231,8 @@ public class WatchServiceCore {
 
     /// <summary>
     /// Watchers and folder scans are created under the service identity. Errors are logged and not
-    /// rethrown, so Start continues with whatever watchers were added.
+    /// rethrown, so Start continues with whatever watchers were added; an error counts as a startup
+    /// sync failure, so the missed range is synced again at the next start.
     /// </summary>
     async Task RunImpersonatedSetupAsync(CancellationToken stoppingToken) {
         try {
@@ -250,6 +251,7 @@ public class WatchServiceCore {
             _logger.LogInformation(ex, "Monitor setup canceled.");
         } catch (Exception ex) {
             _logger.LogError(ex, "Failed to start impersonation session. Watchers were not started.");
+            Interlocked.Increment(ref _startupSyncFailureCount);
         }
     }
 
@@ -356,10 +358,13 @@ public class WatchServiceCore {
     }
 
     void EventArgsQueue_ItemEnqueued(object? sender, EventArgs e) {
-        // The count check and the Release are not atomic. Two racing enqueues could both call
-        // Release on a max-1 semaphore and throw SemaphoreFullException.
+        // The count check and the Release are not atomic. When two racing enqueues both call
+        // Release, the second finds the signal already set, which is all it needs.
         if (_uploadSignal.CurrentCount == 0) {
-            _uploadSignal.Release();
+            try {
+                _uploadSignal.Release();
+            } catch (SemaphoreFullException) {
+            }
         }
     }
 
@@ -446,9 +451,9 @@ public class WatchServiceCore {
                 Interlocked.Increment(ref _startupSyncFailureCount);
             }
         } catch (Exception ex) {
-            // An exception here does not raise the failure count, so a thrown upload still lets
-            // startup sync be recorded as complete.
+            // A thrown upload counts as a failure too, so startup sync is not recorded as complete.
             _logger.LogError(ex, "Failed processing sync file upload: {File}", syncFile.FullName);
+            Interlocked.Increment(ref _startupSyncFailureCount);
         }
     }
 
@@ -542,7 +547,9 @@ public class WatchServiceCore {
                 QueueEligibleFileForStartupSync(file, MonitoredFiletypes, syncOption, forceSelectedRange, monitorKey, token);
             }
         } catch (Exception ex) {
+            // A failed scan counts as a failure, so its unscanned files are synced at the next start.
             _logger.LogError(ex, "Folder Sync failed for folder: {Folder}", folder);
+            Interlocked.Increment(ref _startupSyncFailureCount);
         } finally {
             // The counter is always decremented, even on error or cancel, so a job cannot block
             // completion. It is clamped at 0 because ClearPendingUploads can zero it mid-job.
