@@ -253,6 +253,11 @@ public class WatchServiceTests {
         Assert.True((await PipeClient.SendAsync(PipeCommands.StopMonitoring)).Success);
         Assert.False((await PipeClient.SendForPayloadAsync<MonitorStatusDto>(PipeCommands.GetStatus))!.MonitoringRunning);
 
+        // Commands sent one right after another are each answered.
+        for (var i = 0; i < 500; i++) {
+            Assert.True((await PipeClient.SendAsync(PipeCommands.GetStatus)).Success);
+        }
+
         var unknown = await PipeClient.SendAsync("Reboot");
         Assert.False(unknown.Success);
         Assert.Contains("Reboot", unknown.Error);

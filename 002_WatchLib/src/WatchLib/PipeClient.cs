@@ -21,9 +21,7 @@ public static class PipeClient {
         await pipe.ConnectAsync(timeoutMs);
 
         using var reader = new StreamReader(pipe, Utf8, false, 1024, true);
-        // Not disposed: AutoFlush has sent the line, and a dispose would flush again into a pipe that
-        // the service may already have closed after answering ("Pipe is broken").
-        var writer = new StreamWriter(pipe, Utf8, 1024, true) { AutoFlush = true };
+        using var writer = new StreamWriter(pipe, Utf8, 1024, true) { AutoFlush = true };
         await writer.WriteLineAsync(JsonSerializer.Serialize(new PipeRequest { Command = command, Payload = payload }));
 
         var line = await reader.ReadLineAsync() ?? throw new IOException("The service closed the pipe without an answer.");

@@ -33,17 +33,27 @@ public sealed class ControlPipeServer {
     /// Serves until stoppingToken is canceled; StartMonitoring starts the core with that token.
     /// </summary>
     public async Task RunAsync(CancellationToken stoppingToken) {
+        var server = NewServer();
         while (!stoppingToken.IsCancellationRequested) {
-            var server = new NamedPipeServerStream(PipeNames.ControlPipe, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
             try {
                 await server.WaitForConnectionAsync(stoppingToken);
             } catch (OperationCanceledException) {
-                await server.DisposeAsync();
-                return;
+                break;
             }
 
-            _ = ServeClientAsync(server, stoppingToken);
+            // The next instance listens before this client is answered. Off Windows the pipe is a
+            // socket that closes with its last instance, which would reset a client connecting
+            // right after an answer.
+            var client = server;
+            server = NewServer();
+            _ = ServeClientAsync(client, stoppingToken);
         }
+
+        await server.DisposeAsync();
+    }
+
+    static NamedPipeServerStream NewServer() {
+        return new NamedPipeServerStream(PipeNames.ControlPipe, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
     }
 
     async Task ServeClientAsync(NamedPipeServerStream server, CancellationToken stoppingToken) {
