@@ -32,7 +32,7 @@ public class WatchServiceCore {
     /// Counts folder sync jobs still scanning. Startup sync completes only when this is 0 and the
     /// sync queue is empty.
     /// </summary>
-    int _uploadSync = 0;
+    int _startupSyncJobCount = 0;
     int _startupSyncFailureCount = 0;
     readonly object _lifecycleLock = new();
     CancellationTokenSource? _monitoringCts;
@@ -130,7 +130,7 @@ public class WatchServiceCore {
             _eventArgsQueue.ItemEnqueued -= EventArgsQueue_ItemEnqueued;
             _eventArgsQueue.ItemEnqueued += EventArgsQueue_ItemEnqueued;
 
-            _uploadSync = 0; //reset in case this service is being restarted
+            _startupSyncJobCount = 0; //reset in case this service is being restarted
             _startupSyncFailureCount = 0;
 
             await RunImpersonatedSetupAsync(monitoringToken);
@@ -293,7 +293,7 @@ public class WatchServiceCore {
             // see 0 and finish startup sync before this folder is scanned.
             if (m.SyncOnStart) {
                 var monitorKey = SyncStateService.NormalizePath(m.SourcePath);
-                Interlocked.Increment(ref _uploadSync);
+                Interlocked.Increment(ref _startupSyncJobCount);
                 _ = Task.Run(() => FolderSyncAsync(m.SourcePath, m.SyncChoice, tokenValue, m.ForceSelectedSyncRangeOnce, monitorKey, stoppingToken), stoppingToken);
             }
         }
@@ -318,7 +318,7 @@ public class WatchServiceCore {
             startupSyncUploadCount++;
         }
 
-        Interlocked.Exchange(ref _uploadSync, 0);
+        Interlocked.Exchange(ref _startupSyncJobCount, 0);
         Interlocked.Exchange(ref _startupSyncFailureCount, 0);
 
         while (_uploadSignal.CurrentCount > 0) {
@@ -338,7 +338,7 @@ public class WatchServiceCore {
 
     internal int PendingStartupSyncUploadCount => _syncFilesQueue.Count;
 
-    internal int StartupSyncJobCount => Volatile.Read(ref _uploadSync);
+    internal int StartupSyncJobCount => Volatile.Read(ref _startupSyncJobCount);
 
     internal int StartupSyncFailureCount => Volatile.Read(ref _startupSyncFailureCount);
 
@@ -353,7 +353,7 @@ public class WatchServiceCore {
     }
 
     internal void SetStartupSyncCounters(int activeJobs, int failureCount) {
-        Interlocked.Exchange(ref _uploadSync, activeJobs);
+        Interlocked.Exchange(ref _startupSyncJobCount, activeJobs);
         Interlocked.Exchange(ref _startupSyncFailureCount, failureCount);
     }
 
@@ -382,9 +382,9 @@ public class WatchServiceCore {
     internal async Task ProcessLiveUploadQueueAsync() {
         // Each item is handled independently. A missing file, disabled uploads or an exception
         // drops that item and moves on to the rest.
-        while (_eventArgsQueue.TryDequeue(out var fke)) {
+        while (_eventArgsQueue.TryDequeue(out var queuedFile)) {
             try {
-                var newFile = new FileInfo(fke.Key.FullPath);
+                var newFile = new FileInfo(queuedFile.Key.FullPath);
 
                 if (!newFile.Exists) {
                     _logger.LogWarning("Queued file no longer exists: {File}", newFile.FullName);
@@ -397,7 +397,7 @@ public class WatchServiceCore {
                 }
 
                 // Sequential only (critical)
-                await _fileUpload.UploadAsync(newFile.Name, newFile.FullName, fke.Value);
+                await _fileUpload.UploadAsync(newFile.Name, newFile.FullName, queuedFile.Value);
             } catch (Exception ex) {
                 _logger.LogError(ex, "Failed processing queued file upload.");
                 // continue processing other items
@@ -458,7 +458,7 @@ public class WatchServiceCore {
     }
 
     internal bool TryCompleteStartupSync() {
-        if (_uploadSync > 0 || !_syncFilesQueue.IsEmpty) {
+        if (_startupSyncJobCount > 0 || !_syncFilesQueue.IsEmpty) {
             return false;
         }
 
@@ -553,10 +553,10 @@ public class WatchServiceCore {
         } finally {
             // The counter is always decremented, even on error or cancel, so a job cannot block
             // completion. It is clamped at 0 because ClearPendingUploads can zero it mid-job.
-            var remaining = Interlocked.Decrement(ref _uploadSync);
+            var remaining = Interlocked.Decrement(ref _startupSyncJobCount);
             if (remaining < 0) {
                 _logger.LogWarning("Sync job counter went below zero. Resetting to zero.");
-                Interlocked.Exchange(ref _uploadSync, 0);
+                Interlocked.Exchange(ref _startupSyncJobCount, 0);
                 remaining = 0;
             }
 

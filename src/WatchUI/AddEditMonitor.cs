@@ -16,7 +16,7 @@ public partial class AddEditMonitor : Form
     /// </summary>
     public MonitorPath MonitorPath { get; private set; } = new();
     private bool _propertyChanged;
-    private bool _saveButton;
+    private bool _saveClicked;
 
     private void LoadSyncChoices()
     {
@@ -97,8 +97,8 @@ public partial class AddEditMonitor : Form
     private void AddEditMonitor_Closing(object? sender, CancelEventArgs e)
     {
         // Delete sets Abort before closing, so a confirmed delete never also asks about discarding
-        // changes; Save is exempted through _saveButton instead.
-        if (_propertyChanged && !_saveButton && DialogResult != DialogResult.Abort)
+        // changes; Save is exempted through _saveClicked instead.
+        if (_propertyChanged && !_saveClicked && DialogResult != DialogResult.Abort)
         {
             if (MessageBox.Show("Do you want to discard your changes?", "Discard Changes", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.No)
             {
@@ -152,7 +152,7 @@ public partial class AddEditMonitor : Form
     // The folder is saved in network form, so the stored path can differ from the text shown.
     MonitorPath.SourcePath = ConvertToUnc.GetPath(uxSelectedPathTB.Text);
     MonitorPath.Token = selectedToken;
-        _saveButton = true;
+        _saveClicked = true;
         DialogResult = System.Windows.Forms.DialogResult.OK;
         Close();
     }

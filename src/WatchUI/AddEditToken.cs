@@ -15,7 +15,7 @@ namespace WatchUI
         /// <summary>
         /// Marks that Save started the close, so the discard prompt is skipped.
         /// </summary>
-        private bool saveButton = false;
+        private bool saveClicked = false;
         /// <summary>
         /// Set by any keystroke in either box, even one that puts the text back to how it was.
         /// </summary>
@@ -66,7 +66,7 @@ namespace WatchUI
         {
             // Abort is excluded because Delete has already asked for confirmation. Cancel, Escape
             // and the window close box still prompt when there are unsaved edits.
-            if (propertyChanged && !saveButton && DialogResult != DialogResult.Abort)
+            if (propertyChanged && !saveClicked && DialogResult != DialogResult.Abort)
             {
                 if (MessageBox.Show("Do you want to discard your changes?", "Discard Changes", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) == DialogResult.No)
                 {
@@ -94,7 +94,7 @@ namespace WatchUI
         {
             Token.Name = uxName.Text;
             Token.Value = uxToken.Text;
-            saveButton = true;
+            saveClicked = true;
             DialogResult = DialogResult.OK;
             Close();
         }

@@ -166,7 +166,7 @@ namespace WatchUI
             uxMonitoredPathDG.RowTemplate.ReadOnly = true;
             uxMonitoredPathDG.Size = new System.Drawing.Size(773, 236);
             uxMonitoredPathDG.TabIndex = 11;
-            uxMonitoredPathDG.CellContentClick += uxMonitoredPathDG_CellContentClick_1;
+            uxMonitoredPathDG.CellContentClick += uxMonitoredPathDG_CellContentClick;
             // 
             // monitorPathBindingSource
             // 

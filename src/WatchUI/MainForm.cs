@@ -383,7 +383,7 @@ namespace WatchUI
             ShowLogViewer();
         }
 
-        private async void uxMonitoredPathDG_CellContentClick_1(object sender, DataGridViewCellEventArgs e)
+        private async void uxMonitoredPathDG_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
             try
             {

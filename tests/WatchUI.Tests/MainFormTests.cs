@@ -117,7 +117,7 @@ public class MainFormTests
             Ui.AnswerMessageBox(DialogResult.Yes);
             Ui.Find<Button>(dialog, "uxDeleteBtn").PerformClick();
         });
-        typeof(MainForm).GetMethod("uxMonitoredPathDG_CellContentClick_1", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+        typeof(MainForm).GetMethod("uxMonitoredPathDG_CellContentClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
             .Invoke(form, new object[] { grid, new DataGridViewCellEventArgs(4, 0) });
         Ui.PumpUntil(() => service.Commands.Contains(PipeCommands.SaveConfig));
 
