@@ -23,7 +23,7 @@ public static class LoginWrapper {
         // LogonUser is called with the Interactive logon type. On failure the Win32 error is read
         // straight after the call so that no later call can overwrite it.
         if (!LogonUser(userName, domain, password, (uint)LogonType.Interactive, (uint)LogonProvider.Default, out var token)) {
-            int error = (int)Win32Error.GetLastError();
+            int error = Win32Error.GetLastError();
             string errorMessage = $"Logon failed for user {domain}\\{userName}. {Win32Error.GetLastErrorMessage()}";
             throw new Win32Exception(error, errorMessage);
         }

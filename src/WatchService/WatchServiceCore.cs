@@ -566,8 +566,7 @@ public class WatchServiceCore {
 
     void QueueEligibleFileForStartupSync(FileInfo file, string[] extensions, SyncChoices syncOption, bool forceSelectedRange, string monitorKey, string token) {
         try {
-            var isMatch = extensions.Contains(file.Extension, StringComparer.OrdinalIgnoreCase);
-            if (!isMatch) {
+            if (!extensions.Contains(file.Extension, StringComparer.OrdinalIgnoreCase)) {
                 return;
             }
 
@@ -667,8 +666,7 @@ public class WatchServiceCore {
             // A failure on one file is logged and does not stop the pass over the other files.
             foreach (var file in directory.GetFiles()) {
                 try {
-                    var shouldDelete = ShouldDelete(file.LastWriteTimeUtc, deleteAfterDays);
-                    if (!shouldDelete)
+                    if (!ShouldDelete(file.LastWriteTimeUtc, deleteAfterDays))
                         continue;
 
                     DeletingFile(_logger, file.FullName, file.LastWriteTime, deleteAfterDays, null);

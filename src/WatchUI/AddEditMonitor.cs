@@ -114,7 +114,7 @@ public partial class AddEditMonitor : Form
 
     private void uxCancelBtn_Click(object? sender, EventArgs e)
     {
-        DialogResult = System.Windows.Forms.DialogResult.Cancel;
+        DialogResult = DialogResult.Cancel;
         Close();
     }
 
@@ -153,7 +153,7 @@ public partial class AddEditMonitor : Form
     MonitorPath.SourcePath = ConvertToUnc.GetPath(uxSelectedPathTB.Text);
     MonitorPath.Token = selectedToken;
         _saveClicked = true;
-        DialogResult = System.Windows.Forms.DialogResult.OK;
+        DialogResult = DialogResult.OK;
         Close();
     }
 

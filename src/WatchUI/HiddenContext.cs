@@ -115,7 +115,7 @@ public class HiddenContext : ApplicationContext
             _startServiceMenuItem.Enabled = false;
             _stopServiceMenuItem.Enabled = false;
 
-            var response = await PipeClient.SendAsync("StartMonitoring", null, 3000);
+            var response = await PipeClient.SendAsync(PipeCommands.StartMonitoring, null, 3000);
             // A failed reply is turned into an exception so the same message box reports it.
             if (!response.Success)
                 throw new InvalidOperationException(response.Error);
@@ -142,7 +142,7 @@ public class HiddenContext : ApplicationContext
             _startServiceMenuItem.Enabled = false;
             _stopServiceMenuItem.Enabled = false;
 
-            var response = await PipeClient.SendAsync("StopMonitoring", null, 3000);
+            var response = await PipeClient.SendAsync(PipeCommands.StopMonitoring, null, 3000);
             if (!response.Success)
                 throw new InvalidOperationException(response.Error);
         }
@@ -161,11 +161,11 @@ public class HiddenContext : ApplicationContext
         }
     }
 
-    private async System.Threading.Tasks.Task RefreshTrayServiceItemsAsync()
+    private async Task RefreshTrayServiceItemsAsync()
     {
         try
         {
-            var status = await PipeClient.SendForPayloadAsync<MonitorStatusDto>("GetStatus");
+            var status = await PipeClient.SendForPayloadAsync<MonitorStatusDto>(PipeCommands.GetStatus);
 
             var serviceRunning = status?.MonitoringRunning == true;
             var uploadEnabled = status?.UploadEnabled == true;

@@ -112,9 +112,7 @@ namespace WatchUI
         /// </summary>
         private async Task LoadConfigAsync()
         {
-            var configFromService = await PipeClient.SendForPayloadAsync<Config>("GetConfig");
-
-            _config = configFromService ?? new Config();
+            _config = await PipeClient.SendForPayloadAsync<Config>(PipeCommands.GetConfig) ?? new Config();
 
             // The repair runs before the collections are filled, so the grid only shows token
             // names.
@@ -153,7 +151,7 @@ namespace WatchUI
         {
             _config.MonitorPaths = MonitorPaths.ToList();
 
-            var response = await PipeClient.SendAsync("SaveConfig", _config);
+            var response = await PipeClient.SendAsync(PipeCommands.SaveConfig, _config);
 
             if (!response.Success)
                 throw new InvalidOperationException(response.Error);
@@ -169,7 +167,7 @@ namespace WatchUI
         {
             try
             {
-                var status = await PipeClient.SendForPayloadAsync<MonitorStatusDto>("GetStatus");
+                var status = await PipeClient.SendForPayloadAsync<MonitorStatusDto>(PipeCommands.GetStatus);
 
                 if (status == null)
                 {
@@ -258,7 +256,7 @@ namespace WatchUI
 
                 uxStatus.Text = "Starting...";
 
-                var response = await PipeClient.SendAsync("StartMonitoring");
+                var response = await PipeClient.SendAsync(PipeCommands.StartMonitoring);
 
                 if (!response.Success)
                     throw new InvalidOperationException(response.Error);
@@ -288,7 +286,7 @@ namespace WatchUI
 
                 uxStatus.Text = "Stopping...";
 
-                var response = await PipeClient.SendAsync("StopMonitoring");
+                var response = await PipeClient.SendAsync(PipeCommands.StopMonitoring);
 
                 if (!response.Success)
                     throw new InvalidOperationException(response.Error);
@@ -408,9 +406,7 @@ namespace WatchUI
 
                 var row = uxMonitoredPathDG.Rows[e.RowIndex];
 
-                object boundItem = row.DataBoundItem;
-
-                if (boundItem is not MonitorPath monitorPath)
+                if (row.DataBoundItem is not MonitorPath monitorPath)
                     return;
 
                 using var edit = new AddEditMonitor(monitorPath, _config.Tokens);
