@@ -256,45 +256,45 @@ public class WatchServiceCore {
     }
 
     async Task SetupWatchersAsync(CancellationToken stoppingToken) {
-        foreach (var m in _config.MonitorPaths) {
+        foreach (var monitorPath in _config.MonitorPaths) {
             stoppingToken.ThrowIfCancellationRequested();
 
-            if (!m.Active)
+            if (!monitorPath.Active)
                 continue;
 
-            FileWatcherStartingAdd(_logger, m.SourcePath, null);
+            FileWatcherStartingAdd(_logger, monitorPath.SourcePath, null);
 
-            if (string.IsNullOrWhiteSpace(m.SourcePath)) {
+            if (string.IsNullOrWhiteSpace(monitorPath.SourcePath)) {
                 _logger.LogWarning("File Watcher skipped. Source path is empty.");
                 continue;
             }
 
-            if (!Directory.Exists(m.SourcePath)) {
-                _logger.LogWarning("File Watcher skipped. Source path does not exist: {Path}", m.SourcePath);
+            if (!Directory.Exists(monitorPath.SourcePath)) {
+                _logger.LogWarning("File Watcher skipped. Source path does not exist: {Path}", monitorPath.SourcePath);
                 continue;
             }
 
-            var tokenValue = ResolveTokenValue(m);
+            var tokenValue = ResolveTokenValue(monitorPath);
             if (string.IsNullOrWhiteSpace(tokenValue)) {
-                _logger.LogWarning("File Watcher skipped. Token is missing for path: {Path}", m.SourcePath);
+                _logger.LogWarning("File Watcher skipped. Token is missing for path: {Path}", monitorPath.SourcePath);
                 continue;
             }
 
             try {
-                var fw = new FileWatcher(m.SourcePath, _eventArgsQueue, tokenValue, _loggerFactory.CreateLogger<FileWatcher>());
-                _fileWatchers.Add(fw);
-                FileWatcherAdded(_logger, m.SourcePath, null);
+                var fileWatcher = new FileWatcher(monitorPath.SourcePath, _eventArgsQueue, tokenValue, _loggerFactory.CreateLogger<FileWatcher>());
+                _fileWatchers.Add(fileWatcher);
+                FileWatcherAdded(_logger, monitorPath.SourcePath, null);
             } catch (Exception ex) {
-                _logger.LogError(ex, "File Watcher - Add Error: {Path}", m.SourcePath);
+                _logger.LogError(ex, "File Watcher - Add Error: {Path}", monitorPath.SourcePath);
                 continue;
             }
 
             // The job counter is raised before the task starts. Otherwise the sync handler could
             // see 0 and finish startup sync before this folder is scanned.
-            if (m.SyncOnStart) {
-                var monitorKey = SyncStateService.NormalizePath(m.SourcePath);
+            if (monitorPath.SyncOnStart) {
+                var monitorKey = SyncStateService.NormalizePath(monitorPath.SourcePath);
                 Interlocked.Increment(ref _startupSyncJobCount);
-                _ = Task.Run(() => FolderSyncAsync(m.SourcePath, m.SyncChoice, tokenValue, m.ForceSelectedSyncRangeOnce, monitorKey, stoppingToken), stoppingToken);
+                _ = Task.Run(() => FolderSyncAsync(monitorPath.SourcePath, monitorPath.SyncChoice, tokenValue, monitorPath.ForceSelectedSyncRangeOnce, monitorKey, stoppingToken), stoppingToken);
             }
         }
 
